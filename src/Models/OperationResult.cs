@@ -1,0 +1,13 @@
+namespace VelreLor.Models;
+
+public sealed record OperationResult(
+    bool IsSuccess,
+    string? ErrorCode,
+    string Diagnostic)
+{
+    /// <summary>
+    /// Success always passes a null ErrorCode and defaults the diagnostic to empty.
+    /// </summary>
+    public static OperationResult Success(string diagnostic = "") => new(true, null, diagnostic);
+    public static OperationResult Failure(string code, string diagnostic) => new(false, code, diagnostic);
+}
