@@ -8,3 +8,5 @@ namespace VelreLor.Services;
 public sealed record UserCheckResult(bool Exists, bool Verified, bool Authenticated = false);
 
 public sealed record SerialDeviceChange(SerialDeviceChangeKind Kind, SerialDevice Device);
+
+public sealed record ProcessRunResult(int ExitCode, string Output, bool TimedOut);

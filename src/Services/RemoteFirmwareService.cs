@@ -37,24 +37,24 @@ public sealed partial class RemoteFirmwareService : IRemoteFirmwareService
             using var manifestRequest = new HttpRequestMessage(HttpMethod.Get, HttpConstants.AlbemexFirmwareLatestUrl);
             using var manifestResponse = await _httpClient.SendAsync(manifestRequest, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
             if (!manifestResponse.IsSuccessStatusCode)
-                return OperationResult<FirmwarePackage>.Failure($"Firmware server returned HTTP {(int)manifestResponse.StatusCode}.", "firmware_server");
+                return OperationResult<FirmwarePackage>.Failure("firmware_server", $"Firmware server returned HTTP {(int)manifestResponse.StatusCode}.");
             manifestResponse.EnsureSuccessStatusCode();
 
             var release = await manifestResponse.Content.ReadFromJsonAsync<RemoteRelease>(cancellationToken: cancellationToken)
                 ?? throw new InvalidDataException("Firmware manifest is empty.");
             if (!Valid(release))
-                return OperationResult<FirmwarePackage>.Failure("The server firmware metadata is invalid.", "firmware_untrusted");
+                return OperationResult<FirmwarePackage>.Failure("firmware_untrusted", "The server firmware metadata is invalid.");
 
             // A positive result means the server release is strictly newer. An equal or older
             // version downloads nothing.
             var current = CompareVersions(release.Version, await GetCurrentVersionAsync(cancellationToken));
             if (current <= 0)
-                return OperationResult<FirmwarePackage>.Failure("The connected grill already uses the latest available firmware.", "no_update_available");
+                return OperationResult<FirmwarePackage>.Failure("firmware_up_to_date", "The connected grill already uses the latest available firmware.");
 
             using var firmwareRequest = new HttpRequestMessage(HttpMethod.Get, HttpConstants.AlbemexFirmwareApplicationDownloadUrl);
             using var firmwareResponse = await _httpClient.SendAsync(firmwareRequest, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
             if (!firmwareResponse.IsSuccessStatusCode)
-                return OperationResult<FirmwarePackage>.Failure($"Firmware server returned HTTP {(int)firmwareResponse.StatusCode}.", "firmware_server");
+                return OperationResult<FirmwarePackage>.Failure("firmware_server", $"Firmware server returned HTTP {(int)firmwareResponse.StatusCode}.");
             firmwareResponse.EnsureSuccessStatusCode();
 
             var packageRoot = new DirectoryInfo(_remoteDirectory);
@@ -81,7 +81,7 @@ public sealed partial class RemoteFirmwareService : IRemoteFirmwareService
             // The length is compared as well as the hash because CopyBoundedAsync only rejects
             // bodies that are too long.
             if (new FileInfo(temporaryPath).Length != release.SizeBytes || !await HashMatchesAsync(temporaryPath, release.Sha256, cancellationToken))
-                return OperationResult<FirmwarePackage>.Failure("The downloaded firmware failed integrity checking.", "firmware_integrity_failed");
+                return OperationResult<FirmwarePackage>.Failure("firmware_integrity_failed", "The downloaded firmware failed integrity checking.");
 
             if (File.Exists(firmwarePath)) File.Delete(firmwarePath);
             File.Move(temporaryPath, firmwarePath);
@@ -91,22 +91,22 @@ public sealed partial class RemoteFirmwareService : IRemoteFirmwareService
         }
         catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
         {
-            return OperationResult<FirmwarePackage>.Failure("The firmware download was cancelled.", "cancelled");
+            return OperationResult<FirmwarePackage>.Failure("cancelled", "The firmware download was cancelled.");
         }
         catch (TaskCanceledException)
         {
-            return OperationResult<FirmwarePackage>.Failure("The firmware server did not respond in time.", "download_missing");
+            return OperationResult<FirmwarePackage>.Failure("download_missing", "The firmware server did not respond in time.");
         }
         catch (HttpRequestException exception)
         {
             var message = string.IsNullOrWhiteSpace(exception.Message)
                 ? "The firmware server is unavailable."
                 : exception.Message;
-            return OperationResult<FirmwarePackage>.Failure(message, "firmware_server");
+            return OperationResult<FirmwarePackage>.Failure("firmware_server", message);
         }
         catch (Exception exception)
         {
-            return OperationResult<FirmwarePackage>.Failure(exception.Message, "remote_update_failed");
+            return OperationResult<FirmwarePackage>.Failure("remote_update_failed", exception.Message);
         }
     }
 
@@ -208,6 +208,10 @@ public sealed partial class RemoteFirmwareService : IRemoteFirmwareService
 
         return OperationResult<IReadOnlyList<FirmwareImage>>.Success(images, "");
     }
+
+    private static bool Valid(RemoteRelease? release) =>
+        release is not null && SafeId.IsMatch(release.Id ?? "") && !string.IsNullOrWhiteSpace(release.Version) &&
+        release.SizeBytes is > 0 and <= MaximumFirmwareBytes && Regex.IsMatch(release.Sha256 ?? "", "^[0-9A-Fa-f]{64}$");
 
     private static int CompareVersions(string left, string right)
     {

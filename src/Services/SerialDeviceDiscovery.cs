@@ -21,12 +21,12 @@ public sealed partial class SerialDeviceDiscovery : ISerialDeviceDiscovery
 
             foreach (var device in snapshot.Values)
             {
-                // The first pass reports every port as Existing; later passes report only paths
+                // The first pass reports every port as Initial; later passes report only paths
                 // not seen before, as Connected.
                 if (!hasEmitted || !currentDevices.ContainsKey(device.PortName))
                 {
                     yield return new SerialDeviceChange(
-                        hasEmitted ? SerialDeviceChangeKind.Connected : SerialDeviceChangeKind.Existing,
+                        hasEmitted ? SerialDeviceChangeKind.Connected : SerialDeviceChangeKind.Initial,
                         device);
                 }
             }

@@ -158,7 +158,7 @@ public partial class ConnectingPage : ContentPage
             // whatever the repository now holds.
             RefreshPickers();
             if (result.IsSuccess)
-                await DisplayAlertAsync(Lang.Success, Lang.ImportFirmwareSuccess, Lang.OK);
+                await DisplayAlertAsync(Lang.Success, string.Format(Lang.ImportFirmwareSuccess, result.Value?.DisplayName), Lang.OK);
             else
                 await DisplayAlertAsync(Lang.Error, ErrorText(result.ErrorCode), Lang.OK);
         }

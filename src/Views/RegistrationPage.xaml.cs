@@ -13,7 +13,7 @@ namespace VelreLor.Views
         private CancellationTokenSource? _request;
         private bool _isVerifying;
 
-        public RegistrationPage(bool acceptPrivacyCheck, bool acceptEulaCheck)
+        public RegistrationPage(bool languageConfirmed, bool legalAccepted)
         {
             InitializeComponent();
             _apiClient = Application.Current?.Handler?.MauiContext?.Services
