@@ -7,6 +7,7 @@ namespace VelreLor.Tests;
 /// <summary>
 /// J1 and J2 through the pages, in the window the App creates on the platform stand-in.
 /// </summary>
+[Collection(TestPlatform.SessionCollection)]
 public class PageTests
 {
     private static NavigationPage StartApp()

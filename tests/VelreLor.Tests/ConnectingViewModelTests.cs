@@ -1,0 +1,241 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using VelreLor.Models;
+using VelreLor.Services;
+using VelreLor.Stubs.Server;
+using VelreLor.ViewModels;
+using DeviceInfo = VelreLor.Models.DeviceInfo;
+
+namespace VelreLor.Tests;
+
+/// <summary>
+/// J4-J8 and J12 through ConnectingViewModel as ConnectingPage drives it: with the real services
+/// against the esptool and server stand-ins, and with a fake esptool for refusals and cancelling.
+/// </summary>
+[Collection(TestPlatform.SessionCollection)]
+public sealed class ConnectingViewModelTests : IDisposable
+{
+    private static readonly string FactoryDirectory = Path.Combine(AppContext.BaseDirectory, "Firmware");
+    private readonly string _folder = TestPlatform.NewFolder();
+
+    public void Dispose() => TestPlatform.DeleteFolderAndFlash(_folder);
+
+    [Fact]
+    public async Task J5_J6_J8_J7_TypedPortIsProbedBackedUpUpdatedFlashedAndReported()
+    {
+        var port = Path.Combine(_folder, "cu.usbserial-typed");
+        File.WriteAllText(port, "");
+        await using var server = await StandInServer.StartAsync(Path.Combine(FactoryDirectory, "firmware.bin"), "1.1.0");
+        using var http = new HttpClient { BaseAddress = server.BaseAddress };
+        TestPlatform.Install();
+        var session = new AppSessionStore();
+        var api = new VelreLorApiClient(http, session);
+        var email = $"owner.{Guid.NewGuid():N}@example.com";
+        // A report an earlier run could not send (no valid token yet) waits in the queue.
+        await new UploadReportQueue(api, _folder).EnqueueAndFlushAsync(email, "24:0a:c4:00:00:01", "0.9.0", default);
+        Assert.True((await api.RegisterAsync("Owner", email, "en", "pl", false, "n1", "2.0", "p2", default)).IsSuccess);
+        Assert.True((await api.VerifyCodeAsync(email, server.LastCode(email)!, default)).IsSuccess);
+        var viewModel = RealViewModel(new SerialDeviceDiscovery(), http, session, email);
+        var changed = new ConcurrentBag<string?>();
+        viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        await viewModel.InitializeAsync();
+        try
+        {
+            Assert.Equal(("24:0a:c4:00:00:01", "0.9.0"), (server.Reports[0].MacAddress, server.Reports[0].FirmwareVersion));
+            Assert.True(viewModel.SelectedFirmware!.IsFactory);
+
+            viewModel.SelectManualPort(port);
+            var probe = await viewModel.ProbeAsync();
+            Assert.True(probe.IsSuccess, probe.ErrorCode + " " + probe.Diagnostic);
+            Assert.Equal((ConnectionWorkflowState.Ready, 4L * 1024 * 1024), (viewModel.State, viewModel.DeviceInfo!.FlashSizeBytes));
+
+            var backup = await viewModel.BackupAsync();
+            Assert.True(backup.IsSuccess, backup.ErrorCode + " " + backup.Diagnostic);
+            Assert.Equal(viewModel.DeviceInfo.FlashSizeBytes, new FileInfo(backup.Value!).Length);
+            Assert.Contains(viewModel.FirmwarePackages, package => package.Images[0].Path == backup.Value);
+            Assert.Equal((ConnectionWorkflowState.Ready, true), (viewModel.State, viewModel.SelectedFirmware.IsFactory));
+
+            var download = await viewModel.DownloadLatestFirmwareAsync();
+            Assert.True(download.IsSuccess, download.ErrorCode + " " + download.Diagnostic);
+            Assert.Equal(("1.1.0", ConnectionWorkflowState.Ready), (viewModel.SelectedFirmware.Version, viewModel.State));
+            Assert.Contains(viewModel.SelectedFirmware, viewModel.FirmwarePackages);
+
+            var flash = await viewModel.FlashAsync();
+            Assert.True(flash.IsSuccess, flash.ErrorCode + " " + flash.Diagnostic);
+            Assert.Equal((ConnectionWorkflowState.Succeeded, (string?)null, false), (viewModel.State, viewModel.ErrorCode, viewModel.IsBusy));
+            Assert.Equal(FlashStage.Completed, viewModel.Progress!.Stage);
+            Assert.Equal((viewModel.DeviceInfo.MacAddress, "1.1.0"), (server.Reports[^1].MacAddress, server.Reports[^1].FirmwareVersion));
+            Assert.Equal(2, server.Reports.Count);
+            Assert.Contains(nameof(viewModel.Progress), changed);
+        }
+        finally
+        {
+            viewModel.CancelOperation();
+        }
+    }
+
+    [Fact]
+    public async Task J7_FlashIsRefusedUntilAProbeMadeTheDeviceReadyAndAPackageIsSelected()
+    {
+        var espTool = new FakeEspTool { Probe = OperationResult<DeviceInfo>.Failure("port_busy", "[Errno 16] Resource busy") };
+        var untouched = new List<string>();
+        var viewModel = FakeViewModel(espTool, untouched);
+
+        Assert.Equal("not_ready", (await viewModel.FlashAsync()).ErrorCode);
+
+        viewModel.SelectManualPort("/dev/cu.usbserial-7");
+        Assert.Equal("port_busy", (await viewModel.ProbeAsync()).ErrorCode);
+        Assert.Equal((ConnectionWorkflowState.Failed, "port_busy", "[Errno 16] Resource busy"), (viewModel.State, viewModel.ErrorCode, viewModel.Diagnostic));
+        Assert.Equal("not_ready", (await viewModel.FlashAsync()).ErrorCode);
+        Assert.Equal("not_ready", (await viewModel.BackupAsync()).ErrorCode);
+
+        espTool.Probe = OperationResult<DeviceInfo>.Success(new DeviceInfo(viewModel.SelectedDevice!, "ESP32", 4 << 20, "24:0a:c4:12:34:56", 115200));
+        Assert.True((await viewModel.ProbeAsync()).IsSuccess);
+        Assert.Equal((ConnectionWorkflowState.Ready, (string?)null), (viewModel.State, viewModel.ErrorCode));
+        Assert.Equal("no_firmware_selected", (await viewModel.FlashAsync()).ErrorCode);
+        Assert.Equal(ConnectionWorkflowState.Ready, viewModel.State);
+
+        Assert.Equal(["probe", "probe"], espTool.Calls);
+        Assert.Empty(untouched);
+    }
+
+    [Fact]
+    public async Task J12_CancelEndsTheRunningProbeAsCancelledAndRefusesASecondOperationMeanwhile()
+    {
+        var espTool = new FakeEspTool { Hang = true };
+        var untouched = new List<string>();
+        var viewModel = FakeViewModel(espTool, untouched);
+        viewModel.SelectManualPort("/dev/cu.usbserial-7");
+
+        var probing = viewModel.ProbeAsync();
+        Assert.Equal((true, ConnectionWorkflowState.Probing), (viewModel.IsBusy, viewModel.State));
+        Assert.Equal("busy", (await viewModel.ImportAsync("/tmp/any.bin")).ErrorCode);
+
+        viewModel.CancelOperation();
+        var result = await probing.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal("cancelled", result.ErrorCode);
+        Assert.Equal(("cancelled", ConnectionWorkflowState.Failed, false), (viewModel.ErrorCode, viewModel.State, viewModel.IsBusy));
+        Assert.Empty(untouched);
+    }
+
+    [Fact]
+    public async Task J4_PortsPresentAtStartConnectedLaterAndRemovedAreTrackedAndTheSelectedOneGoing()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..8];
+        var first = $"/dev/cu.usbserial-velrelortest{tag}a";
+        var second = $"/dev/cu.usbserial-velrelortest{tag}b";
+        var discovery = new RecordingDiscovery();
+        using var http = new HttpClient();
+        var viewModel = RealViewModel(discovery, http, new AppSessionStore(), "owner@example.com");
+        try
+        {
+            File.WriteAllText(first, "");
+            await viewModel.InitializeAsync();
+            await Until(() => viewModel.Devices.Any(device => device.PortName == first));
+            Assert.Equal((first, ConnectionWorkflowState.DeviceFound), (viewModel.SelectedDevice?.PortName, viewModel.State));
+
+            File.WriteAllText(second, "");
+            await Until(() => viewModel.Devices.Any(device => device.PortName == second));
+            Assert.Equal(first, viewModel.SelectedDevice?.PortName);
+
+            File.Delete(first);
+            await Until(() => viewModel.Devices.All(device => device.PortName != first));
+            Assert.Equal(((SerialDevice?)null, ConnectionWorkflowState.Disconnected), (viewModel.SelectedDevice, viewModel.State));
+
+            Assert.Equal(
+                [(SerialDeviceChangeKind.Initial, first), (SerialDeviceChangeKind.Connected, second), (SerialDeviceChangeKind.Disconnected, first)],
+                discovery.Changes.Where(change => change.Device.PortName.Contains(tag)).Select(change => (change.Kind, change.Device.PortName)));
+        }
+        finally
+        {
+            viewModel.CancelOperation();
+            File.Delete(first);
+            File.Delete(second);
+        }
+    }
+
+    private ConnectingViewModel RealViewModel(ISerialDeviceDiscovery discovery, HttpClient http, IAppSessionStore session, string email) =>
+        new(discovery,
+            new EspToolService(new EspToolProcessRunner(), new EspToolLocator(AppContext.BaseDirectory)),
+            new FirmwareRepository(FactoryDirectory, _folder),
+            new RemoteFirmwareService(http, _folder, FactoryDirectory),
+            new UploadReportQueue(new VelreLorApiClient(http, session), _folder),
+            email);
+
+    /// <summary>A view model whose services other than esptool record any call into <paramref name="calls"/>.</summary>
+    private static ConnectingViewModel FakeViewModel(IEspToolService espTool, List<string> calls) =>
+        new(Untouched<ISerialDeviceDiscovery>(calls), espTool, Untouched<IFirmwareRepository>(calls),
+            Untouched<IRemoteFirmwareService>(calls), Untouched<IUploadReportQueue>(calls), "owner@example.com");
+
+    private static T Untouched<T>(List<string> calls) where T : class
+    {
+        var proxy = DispatchProxy.Create<T, CallRecorder>();
+        ((CallRecorder)(object)proxy).Calls = calls;
+        return proxy;
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var waited = 0; !condition(); waited += 50)
+        {
+            Assert.True(waited < 10_000, "The device change did not arrive within 10 seconds.");
+            await Task.Delay(50);
+        }
+    }
+
+    public class CallRecorder : DispatchProxy
+    {
+        public List<string> Calls { get; set; } = [];
+
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+        {
+            lock (Calls) Calls.Add(targetMethod!.Name);
+            return null;
+        }
+    }
+
+    private sealed class FakeEspTool : IEspToolService
+    {
+        public List<string> Calls { get; } = [];
+        public OperationResult<DeviceInfo> Probe { get; set; } = OperationResult<DeviceInfo>.Failure("unused");
+        public bool Hang { get; init; }
+
+        public async Task<OperationResult<DeviceInfo>> ProbeAsync(SerialDevice device, IProgress<FlashProgress> progress, CancellationToken cancellationToken)
+        {
+            Calls.Add("probe");
+            if (Hang) await Task.Delay(Timeout.Infinite, cancellationToken);
+            return Probe;
+        }
+
+        public Task<OperationResult> ReadFlashAsync(DeviceInfo device, string destinationPath, IProgress<FlashProgress> progress, CancellationToken cancellationToken)
+        {
+            Calls.Add("read");
+            return Task.FromResult(OperationResult.Failure("unused"));
+        }
+
+        public Task<OperationResult> WriteFirmwareAsync(DeviceInfo device, FirmwarePackage package, IProgress<FlashProgress> progress, CancellationToken cancellationToken)
+        {
+            Calls.Add("write");
+            return Task.FromResult(OperationResult.Failure("unused"));
+        }
+    }
+
+    /// <summary>The real discovery, keeping each change it hands to the view model.</summary>
+    private sealed class RecordingDiscovery : ISerialDeviceDiscovery
+    {
+        private readonly SerialDeviceDiscovery _inner = new();
+        public ConcurrentQueue<SerialDeviceChange> Changes { get; } = new();
+
+        public async IAsyncEnumerable<SerialDeviceChange> WatchAsync([EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            await foreach (var change in _inner.WatchAsync(cancellationToken))
+            {
+                Changes.Enqueue(change);
+                yield return change;
+            }
+        }
+    }
+}
