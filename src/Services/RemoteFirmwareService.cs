@@ -267,12 +267,12 @@ public sealed partial class RemoteFirmwareService : IRemoteFirmwareService
     /// <summary>
     /// Decimal parsing uses the current culture while the hex branch uses the invariant culture.
     /// </summary>
-    private static bool TryParseOffset(string value, out long offset) =>
+    internal static bool TryParseOffset(string value, out long offset) =>
         value?.StartsWith("0x", StringComparison.OrdinalIgnoreCase) == true
             ? long.TryParse(value[2..], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out offset)
             : long.TryParse(value, out offset);
 
     private sealed record RemoteRelease(string Id, string Version, string Model, long SizeBytes, string Sha256);
-    private sealed record FactorySupportManifest(string Version, IReadOnlyList<FactorySupportImage> Images);
-    private sealed record FactorySupportImage(string File, string Offset, long Size, string Sha256);
+    internal sealed record FactorySupportManifest(string Version, IReadOnlyList<FactorySupportImage> Images);
+    internal sealed record FactorySupportImage(string File, string Offset, long Size, string Sha256);
 }
