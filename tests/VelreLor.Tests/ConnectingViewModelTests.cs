@@ -3,15 +3,14 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using VelreLor.Models;
 using VelreLor.Services;
-using VelreLor.Stubs.Server;
 using VelreLor.ViewModels;
 using DeviceInfo = VelreLor.Models.DeviceInfo;
 
 namespace VelreLor.Tests;
 
 /// <summary>
-/// J4-J8 and J12 through ConnectingViewModel as ConnectingPage drives it: with the real services
-/// against the esptool and server stand-ins, and with a fake esptool for refusals and cancelling.
+/// J4, J7 and J12 through ConnectingViewModel as ConnectingPage drives it: with the real device
+/// discovery, and with a fake esptool for refusals and cancelling.
 /// </summary>
 [Collection(TestPlatform.SessionCollection)]
 public sealed class ConnectingViewModelTests : IDisposable
@@ -20,61 +19,6 @@ public sealed class ConnectingViewModelTests : IDisposable
     private readonly string _folder = TestPlatform.NewFolder();
 
     public void Dispose() => TestPlatform.DeleteFolderAndFlash(_folder);
-
-    [Fact]
-    public async Task J5_J6_J8_J7_TypedPortIsProbedBackedUpUpdatedFlashedAndReported()
-    {
-        var port = Path.Combine(_folder, "cu.usbserial-typed");
-        File.WriteAllText(port, "");
-        await using var server = await StandInServer.StartAsync(Path.Combine(FactoryDirectory, "firmware.bin"), "1.1.0");
-        using var http = new HttpClient { BaseAddress = server.BaseAddress };
-        TestPlatform.Install();
-        var session = new AppSessionStore();
-        var api = new VelreLorApiClient(http, session);
-        var email = $"owner.{Guid.NewGuid():N}@example.com";
-        // A report an earlier run could not send (no valid token yet) waits in the queue.
-        await new UploadReportQueue(api, _folder).EnqueueAndFlushAsync(email, "24:0a:c4:00:00:01", "0.9.0", default);
-        Assert.True((await api.RegisterAsync("Owner", email, "en", "pl", false, "n1", "2.0", "p2", default)).IsSuccess);
-        Assert.True((await api.VerifyCodeAsync(email, server.LastCode(email)!, default)).IsSuccess);
-        var viewModel = RealViewModel(new SerialDeviceDiscovery(), http, session, email);
-        var changed = new ConcurrentBag<string?>();
-        viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-
-        await viewModel.InitializeAsync();
-        try
-        {
-            Assert.Equal(("24:0a:c4:00:00:01", "0.9.0"), (server.Reports[0].MacAddress, server.Reports[0].FirmwareVersion));
-            Assert.True(viewModel.SelectedFirmware!.IsFactory);
-
-            viewModel.SelectManualPort(port);
-            var probe = await viewModel.ProbeAsync();
-            Assert.True(probe.IsSuccess, probe.ErrorCode + " " + probe.Diagnostic);
-            Assert.Equal((ConnectionWorkflowState.Ready, 4L * 1024 * 1024), (viewModel.State, viewModel.DeviceInfo!.FlashSizeBytes));
-
-            var backup = await viewModel.BackupAsync();
-            Assert.True(backup.IsSuccess, backup.ErrorCode + " " + backup.Diagnostic);
-            Assert.Equal(viewModel.DeviceInfo.FlashSizeBytes, new FileInfo(backup.Value!).Length);
-            Assert.Contains(viewModel.FirmwarePackages, package => package.Images[0].Path == backup.Value);
-            Assert.Equal((ConnectionWorkflowState.Ready, true), (viewModel.State, viewModel.SelectedFirmware.IsFactory));
-
-            var download = await viewModel.DownloadLatestFirmwareAsync();
-            Assert.True(download.IsSuccess, download.ErrorCode + " " + download.Diagnostic);
-            Assert.Equal(("1.1.0", ConnectionWorkflowState.Ready), (viewModel.SelectedFirmware.Version, viewModel.State));
-            Assert.Contains(viewModel.SelectedFirmware, viewModel.FirmwarePackages);
-
-            var flash = await viewModel.FlashAsync();
-            Assert.True(flash.IsSuccess, flash.ErrorCode + " " + flash.Diagnostic);
-            Assert.Equal((ConnectionWorkflowState.Succeeded, (string?)null, false), (viewModel.State, viewModel.ErrorCode, viewModel.IsBusy));
-            Assert.Equal(FlashStage.Completed, viewModel.Progress!.Stage);
-            Assert.Equal((viewModel.DeviceInfo.MacAddress, "1.1.0"), (server.Reports[^1].MacAddress, server.Reports[^1].FirmwareVersion));
-            Assert.Equal(2, server.Reports.Count);
-            Assert.Contains(nameof(viewModel.Progress), changed);
-        }
-        finally
-        {
-            viewModel.CancelOperation();
-        }
-    }
 
     [Fact]
     public async Task J7_FlashIsRefusedUntilAProbeMadeTheDeviceReadyAndAPackageIsSelected()

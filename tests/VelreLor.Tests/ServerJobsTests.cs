@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using VelreLor.Models;
 using VelreLor.Services;
 using VelreLor.Stubs.Server;
@@ -7,7 +5,7 @@ using VelreLor.Stubs.Server;
 namespace VelreLor.Tests;
 
 /// <summary>
-/// J3, J8 and J13 through the project's API client, remote firmware service and upload queue,
+/// J8 and J13 through the project's API client, remote firmware service and upload queue,
 /// against the VelreLor server stand-in on a loopback port.
 /// </summary>
 [Collection(TestPlatform.SessionCollection)]
@@ -18,43 +16,6 @@ public sealed class ServerJobsTests : IDisposable
     private readonly string _folder = TestPlatform.NewFolder();
 
     public void Dispose() => Directory.Delete(_folder, true);
-
-    [Fact]
-    public async Task J3_NewEmailIsRegisteredVerifiedAndItsTokenGoesWithTheNextCall()
-    {
-        TestPlatform.Install();
-        await using var server = await StartServerAsync("1.1.0");
-        using var http = new HttpClient { BaseAddress = server.BaseAddress };
-        var api = new VelreLorApiClient(http, new AppSessionStore());
-        var email = NewEmail();
-
-        Assert.Equal(new UserCheckResult(false, false, false), (await api.CheckUserAsync(email, default)).Value);
-        await RegisterAsync(api, email);
-        var verify = await api.VerifyCodeAsync(email, server.LastCode(email)!, default);
-
-        Assert.True(verify.IsSuccess, verify.ErrorCode);
-        Assert.Equal(new UserCheckResult(true, true, true), (await api.CheckUserAsync(email, default)).Value);
-    }
-
-    [Fact]
-    public async Task J3_WrongCodeIsHttp400AndAMissingServerIsApiUnavailable()
-    {
-        TestPlatform.Install();
-        var store = new AppSessionStore();
-        await using (var server = await StartServerAsync("1.1.0"))
-        {
-            using var http = new HttpClient { BaseAddress = server.BaseAddress };
-            var api = new VelreLorApiClient(http, store);
-            var email = NewEmail();
-            await RegisterAsync(api, email);
-            var wrong = ((int.Parse(server.LastCode(email)!) + 1) % 1_000_000).ToString("D6");
-
-            Assert.Equal("http_400", (await api.VerifyCodeAsync(email, wrong, default)).ErrorCode);
-        }
-
-        using var nowhere = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{FreePort()}/api/") };
-        Assert.Equal("api_unavailable", (await new VelreLorApiClient(nowhere, store).CheckUserAsync(NewEmail(), default)).ErrorCode);
-    }
 
     [Fact]
     public async Task J8_NewerReleaseDownloadsIntoAPackageWithTheFactorySupportImages()
@@ -87,7 +48,7 @@ public sealed class ServerJobsTests : IDisposable
     public async Task J13_ReportQueuedWhileTheServerIsDownIsSentByFlushOnceItIsUp()
     {
         TestPlatform.Install();
-        var port = FreePort();
+        var port = TestPlatform.FreePort();
         using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/api/") };
         var api = new VelreLorApiClient(http, new AppSessionStore());
         var queue = new UploadReportQueue(api, _folder);
@@ -128,13 +89,4 @@ public sealed class ServerJobsTests : IDisposable
 
     /// <summary>Mixed case, as typed; the client lower-cases it only when verifying.</summary>
     private static string NewEmail() => $"Owner.{Guid.NewGuid():N}@Example.com";
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 }

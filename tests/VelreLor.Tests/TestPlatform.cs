@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using VelreLor.Stubs;
 
 namespace VelreLor.Tests;
@@ -35,5 +37,15 @@ public static class TestPlatform
         if (!Directory.Exists(standIn)) return;
         foreach (var file in Directory.GetFiles(standIn, "*" + Path.GetFileName(folder).Replace('-', '_') + "*"))
             File.Delete(file);
+    }
+
+    /// <summary>A loopback port that nothing listens on.</summary>
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 }
