@@ -73,7 +73,7 @@ public sealed class ConnectingViewModelTests : IDisposable
         var second = $"/dev/cu.usbserial-velrelortest{tag}b";
         var discovery = new RecordingDiscovery();
         using var http = new HttpClient();
-        var viewModel = RealViewModel(discovery, http, new AppSessionStore(), "owner@example.com");
+        var viewModel = RealViewModel(discovery, http);
         try
         {
             File.WriteAllText(first, "");
@@ -101,13 +101,13 @@ public sealed class ConnectingViewModelTests : IDisposable
         }
     }
 
-    private ConnectingViewModel RealViewModel(ISerialDeviceDiscovery discovery, HttpClient http, IAppSessionStore session, string email) =>
+    private ConnectingViewModel RealViewModel(ISerialDeviceDiscovery discovery, HttpClient http) =>
         new(discovery,
             new EspToolService(new EspToolProcessRunner(), new EspToolLocator(AppContext.BaseDirectory)),
             new FirmwareRepository(FactoryDirectory, _folder),
             new RemoteFirmwareService(http, _folder, FactoryDirectory),
-            new UploadReportQueue(new VelreLorApiClient(http, session), _folder),
-            email);
+            new UploadReportQueue(new VelreLorApiClient(http, new AppSessionStore()), _folder),
+            "owner@example.com");
 
     /// <summary>A view model whose services other than esptool record any call into <paramref name="calls"/>.</summary>
     private static ConnectingViewModel FakeViewModel(IEspToolService espTool, List<string> calls) =>

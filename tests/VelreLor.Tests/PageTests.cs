@@ -14,6 +14,7 @@ namespace VelreLor.Tests;
 [Collection(TestPlatform.SessionCollection)]
 public sealed class PageTests : IDisposable
 {
+    private static readonly string FactoryFirmware = Path.Combine(AppContext.BaseDirectory, "Firmware", "firmware.bin");
     private readonly string _folder = TestPlatform.NewFolder();
 
     public void Dispose() => TestPlatform.DeleteFolderAndFlash(_folder);
@@ -129,7 +130,7 @@ public sealed class PageTests : IDisposable
         await Click(page, "SendActivationCode");
         await Alert(Lang.FailedConnect);
 
-        await using var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "Firmware", "firmware.bin"), "1.1.0", port);
+        await using var server = await StandInServer.StartAsync(FactoryFirmware, "1.1.0", port);
         await Click(page, "SendActivationCode");
         await Alert(Lang.SendSuccess);
         Assert.True(page.FindByName<Entry>("CodeEntry").IsVisible);
@@ -152,7 +153,7 @@ public sealed class PageTests : IDisposable
     {
         var device = "/dev/cu.usbserial-" + Path.GetFileName(_folder);
         File.WriteAllText(device, "");
-        await using var server = await StandInServer.StartAsync(Path.Combine(AppContext.BaseDirectory, "Firmware", "firmware.bin"), "1.1.0");
+        await using var server = await StandInServer.StartAsync(FactoryFirmware, "1.1.0");
         var navigation = StartApp(server.BaseAddress);
         var api = Services.GetRequiredService<IVelreLorApiClient>();
         var email = $"owner.{Guid.NewGuid():N}@example.com";
