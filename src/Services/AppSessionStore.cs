@@ -20,8 +20,9 @@ public sealed class AppSessionStore : IAppSessionStore
 
     public async Task SetAsync(string token)
     {
-        try { await SecureStorage.Default.SetAsync(Key, token); } catch { }
-        // Always written, even when the secure write fails, so reads still find the token.
+        // A secure write drops any plain copy an earlier failed write left.
+        try { await SecureStorage.Default.SetAsync(Key, token); Preferences.Default.Remove(PreferencesFallbackKey); return; } catch { }
+        // Written only when the secure write fails, so reads still find the token.
         Preferences.Default.Set(PreferencesFallbackKey, token);
     }
 

@@ -10,10 +10,11 @@ public sealed class EspToolLocator(string appBaseDirectory) : IEspToolLocator
     {
         // Only Arm64 and X64 have a bundled helper; any other architecture throws before the file
         // check.
+        var system = OperatingSystem.IsWindows() ? "windows" : OperatingSystem.IsLinux() ? "linux" : "macos";
         var platform = RuntimeInformation.ProcessArchitecture switch
         {
-            Architecture.Arm64 => "macos-arm64",
-            Architecture.X64 => "macos-x64",
+            Architecture.Arm64 => $"{system}-arm64",
+            Architecture.X64 => $"{system}-x64",
             _ => throw new PlatformNotSupportedException($"No esptool helper is bundled for {RuntimeInformation.ProcessArchitecture}."),
         };
 

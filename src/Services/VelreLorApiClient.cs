@@ -27,6 +27,7 @@ public sealed class VelreLorApiClient : IVelreLorApiClient
             var result = JsonSerializer.Deserialize<UserCheckResult>(body, new JsonSerializerOptions { PropertyNameCaseInsensitive=true }); return result is null ? OperationResult<UserCheckResult>.Failure("invalid_response", Limit(body)) : OperationResult<UserCheckResult>.Success(result);
         }
         catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException) { return OperationResult<UserCheckResult>.Failure(exception is TaskCanceledException && !cancellationToken.IsCancellationRequested ? "api_timeout" : "api_unavailable", exception.Message); }
+        catch (JsonException exception) { return OperationResult<UserCheckResult>.Failure("invalid_response", exception.Message); }
     }
     public Task<OperationResult> RegisterAsync(string name,string email,string selectedCountry,string detectedCountry,bool newsletterConsent,string newsletterConsentVersion,string appVersion,string privacyPolicyVersion,CancellationToken cancellationToken)
         => SendAsync("register",new{email,name,selectedCountry,detectedCountry,newsletterConsent,newsletterConsentVersion,appVersion,privacyPolicyVersion},cancellationToken);
@@ -52,6 +53,7 @@ public sealed class VelreLorApiClient : IVelreLorApiClient
         }
         catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested) { return OperationResult.Failure("api_timeout"); }
         catch (HttpRequestException exception) { return OperationResult.Failure("api_unavailable", exception.Message); }
+        catch (JsonException exception) { return OperationResult.Failure("invalid_response", exception.Message); }
     }
     public async Task<OperationResult> ReportUploadAsync(string email,string macAddress,string firmwareVersion,CancellationToken cancellationToken)
     {

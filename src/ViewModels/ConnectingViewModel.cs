@@ -127,6 +127,18 @@ public sealed class ConnectingViewModel : INotifyPropertyChanged
         }
     }
 
+    /// <summary>Starts the device watch anew, so ports plugged in after a cancel are listed.</summary>
+    public void RescanDevices()
+    {
+        lock (_gate)
+        {
+            _watch?.Cancel();
+            _watch = new CancellationTokenSource();
+            var token = _watch.Token;
+            _ = Task.Run(() => WatchDevicesAsync(token));
+        }
+    }
+
     /// <summary>Selects the listed device with that port, or a bare device for a typed port.</summary>
     public void SelectManualPort(string portName)
     {

@@ -118,8 +118,11 @@ public partial class ConnectingPage : ContentPage
 
     private void OnRetryScanClicked(object sender, EventArgs e)
     {
+        _viewModel.RescanDevices();
         PortNameEntry.Focus();
     }
+
+    private void OnPortNameChanged(object sender, TextChangedEventArgs e) => RefreshState();
 
     private void OnDeviceSelected(object sender, EventArgs e)
     {
@@ -254,9 +257,8 @@ public partial class ConnectingPage : ContentPage
         UploadSpinner.IsVisible = busy;
         CancelButton.IsVisible = busy;
         CopyDiagnosticButton.IsVisible = !string.IsNullOrWhiteSpace(_viewModel.Diagnostic);
-        // Probing needs a selected device and no running operation; typing a port name alone does
-        // not enable the button.
-        CheckConnectionButton.IsEnabled = _viewModel.SelectedDevice is not null && !busy;
+        // Probing needs a selected device or a typed port name, and no running operation.
+        CheckConnectionButton.IsEnabled = (_viewModel.SelectedDevice is not null || !string.IsNullOrWhiteSpace(PortNameEntry.Text)) && !busy;
         // Backup and flash are only offered once a probe has brought the workflow to Ready;
         // flashing also needs a chosen firmware package.
         DownloadButton.IsEnabled = _viewModel.State == ConnectionWorkflowState.Ready;

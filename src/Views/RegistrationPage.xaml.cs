@@ -33,6 +33,13 @@ namespace VelreLor.Views
             EmailAddress.Text = Preferences.Get("verified_email", "");
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // A countdown stopped when the page went away goes on when it comes back.
+            if (_secondsRemaining > 0) _countdownTimer?.Start();
+        }
+
         protected override void OnDisappearing()
         {
             _request?.Cancel();

@@ -34,6 +34,8 @@ public sealed class EspToolTests : IDisposable
         Assert.Matches("^24:0a:c4(:[0-9a-f]{2}){3}$", result.Value.MacAddress);
         Assert.Equal(4 * 1024 * 1024, result.Value.FlashSizeBytes);
         Assert.Equal(115200, result.Value.BaudRate);
+        // The helper is the build for the system the app runs on.
+        Assert.Contains(OperatingSystem.IsLinux() ? "linux-" : "macos-", new EspToolLocator(AppContext.BaseDirectory).GetExecutablePath());
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net;
 using VelreLor.Resources.Strings;
 using VelreLor.Services;
 using VelreLor.Stubs;
@@ -130,6 +131,23 @@ public sealed class PageTests : IDisposable
         await Click(page, "SendActivationCode");
         await Alert(Lang.FailedConnect);
 
+        // A page that answers 200 with HTML, as a network's sign-in page does, is an invalid response.
+        var portal = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+        portal.Start();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                var context = await portal.GetContextAsync();
+                context.Response.OutputStream.Write("<html>Sign in to this network</html>"u8);
+                context.Response.Close();
+            }
+        });
+        await Click(page, "SendActivationCode");
+        await Alert("The server returned an invalid response.");
+        Assert.Equal("invalid_response", (await Services.GetRequiredService<IVelreLorApiClient>().VerifyCodeAsync(email, "123456", default)).ErrorCode);
+        portal.Close();
+
         await using var server = await StandInServer.StartAsync(FactoryFirmware, "1.1.0", port);
         await Click(page, "SendActivationCode");
         await Alert(Lang.SendSuccess);
@@ -145,6 +163,7 @@ public sealed class PageTests : IDisposable
         await Alert(Lang.CodeCorrect);
         await WaitFor(() => navigation.CurrentPage is ConnectingPage);
         Assert.Equal(email, Preferences.Get("verified_email", ""));
+        Assert.False(Preferences.ContainsKey("velrelor_debug_app_session_v1"));
         await navigation.PopAsync();
     }
 
@@ -171,8 +190,8 @@ public sealed class PageTests : IDisposable
             Assert.Equal(("24:0a:c4:00:00:01", "0.9.0"), (server.Reports[0].MacAddress, server.Reports[0].FirmwareVersion));
             devices.SelectedIndex = devices.Items.IndexOf(devices.Items.Single(item => item.EndsWith(device)));
             await Click(page, "CheckConnectionButton");
-            await WaitFor(() => page.FindByName<Label>("MacLabel").IsVisible);
-            Assert.Equal("Ready", page.FindByName<Label>("ConnectionStatusLabel").Text);
+            await WaitFor(() => page.FindByName<Label>("ConnectionStatusLabel").Text == "Ready");
+            Assert.True(page.FindByName<Label>("MacLabel").IsVisible);
             Assert.Equal($"{Lang.FlashSizeLabel} 4 MB", page.FindByName<Label>("FlashSizeLabel").Text);
             Assert.EndsWith(":XX:XX:XX", page.FindByName<Label>("MacLabel").Text);
 
@@ -181,6 +200,16 @@ public sealed class PageTests : IDisposable
             await WaitFor(() => MacCatalystPlatform.Alerts.Any(alert => alert.Title == Lang.Success));
             Assert.True(MacCatalystPlatform.Alerts.TryDequeue(out _));
             Assert.Equal(packages + 1, firmware.Items.Count);
+
+            // Cancel also stops the device watch; a port plugged in after it is listed once the scan is retried.
+            await Click(page, "DownloadButton");
+            var cancel = page.FindByName<Button>("CancelButton");
+            Assert.True(cancel.IsVisible);
+            ((IButtonController)cancel).SendClicked();
+            await Alert("The operation was cancelled.");
+            File.WriteAllText(device + "-2", "");
+            await Click(page, "RetryScanButton");
+            await WaitFor(() => devices.Items.Any(item => item.EndsWith(device + "-2")));
 
             await Click(page, "BackendFirmwareButton");
             await Alert(Lang.CurrentFirmwareDownloaded);
@@ -214,6 +243,10 @@ public sealed class PageTests : IDisposable
             await WaitFor(() => firmware.Items.Count == listed - 1);
             Assert.False(File.Exists(shared));
 
+            // With both ports unplugged none is listed, and a typed port is checked instead.
+            File.Delete(device);
+            File.Delete(device + "-2");
+            await WaitFor(() => !devices.Items.Any(item => item.Contains(device)));
             page.FindByName<Entry>("PortNameEntry").Text = device + "-gone";
             await Click(page, "CheckConnectionButton");
             await WaitFor(() => page.FindByName<Button>("CopyDiagnosticButton").IsVisible);
@@ -224,6 +257,7 @@ public sealed class PageTests : IDisposable
         {
             await navigation.PopAsync();
             File.Delete(device);
+            File.Delete(device + "-2");
         }
     }
 }
